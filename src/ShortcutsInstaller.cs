@@ -59,6 +59,7 @@ namespace ShortcutsDemoApp
             {
             }
 
+            using (rkey)
             if (rkey != null)
             {
                 // Here the title is the value name and the command path is the data, so removal
@@ -83,6 +84,7 @@ namespace ShortcutsDemoApp
             {
             }
 
+            using (rkey)
             if (rkey != null)
             {
                 // New entries take the next free index, so with ToolNumKeys = 3 the values become
@@ -112,6 +114,7 @@ namespace ShortcutsDemoApp
             {
             }
 
+            using (rkey)
             if (rkey != null)
             {
                 // Passing false means a missing value is not an error, so uninstall and rollback
@@ -131,6 +134,7 @@ namespace ShortcutsDemoApp
             {
             }
 
+            using (rkey)
             if (rkey != null)
             {
                 string[] vnames = rkey.GetValueNames();
@@ -144,6 +148,7 @@ namespace ShortcutsDemoApp
                 catch
                 {
                 }
+                int oldNumKeys = numKeys;
 
                 foreach (string tname in vnames)
                 {
@@ -172,6 +177,23 @@ namespace ShortcutsDemoApp
                         {
 
                         }
+                    }
+                }
+                // Move later entries down into the gaps, so no tool is hidden from the menu.
+                for (int i = 0, free = 0; i < oldNumKeys; i++)
+                {
+                    if (rkey.GetValue(string.Format("ToolTitle{0}", i)) != null)
+                    {
+                        foreach (string prefix in new string[] { "ToolCmd", "ToolDir", "ToolTitle", "ToolOpt" })
+                        {
+                            object value = rkey.GetValue(prefix + i, null, RegistryValueOptions.DoNotExpandEnvironmentNames);
+                            if (i != free && value != null)
+                            {
+                                rkey.SetValue(prefix + free, value, rkey.GetValueKind(prefix + i));
+                                rkey.DeleteValue(prefix + i);
+                            }
+                        }
+                        free++;
                     }
                 }
             }

@@ -21,46 +21,49 @@ namespace ShortcutsDemoApp.Tests
         [Fact]
         public void InstallAddsEntriesAtNextIndex()
         {
-            RegistryKey key2005 = MakeKeys(3);
+            MakeKeys(3);
             new ShortcutsInstaller().Install(new Hashtable());
 
             string dir = Path.GetDirectoryName(typeof(ShortcutsInstaller).Assembly.Location);
-            Assert.Equal(Path.Combine(dir, "EasySqlTools.exe"), key2005.GetValue("ToolCmd3"));
-            Assert.Equal(dir, key2005.GetValue("ToolDir3"));
-            Assert.Equal(title, key2005.GetValue("ToolTitle3"));
-            Assert.Equal(16, key2005.GetValue("ToolOpt3"));
-            Assert.Equal(4, key2005.GetValue("ToolNumKeys"));
+            Assert.Equal(Path.Combine(dir, "EasySqlTools.exe"), Key2005().GetValue("ToolCmd3"));
+            Assert.Equal(dir, Key2005().GetValue("ToolDir3"));
+            Assert.Equal(title, Key2005().GetValue("ToolTitle3"));
+            Assert.Equal(16, Key2005().GetValue("ToolOpt3"));
+            Assert.Equal(4, Key2005().GetValue("ToolNumKeys"));
             Assert.Equal(Path.Combine(dir, "EasySqlTools.exe^"), Registry.CurrentUser.OpenSubKey(skey2k).GetValue(title));
         }
 
         [Fact]
         public void RollbackAfterFailedInstallRemovesEntries()
         {
-            RegistryKey key2005 = MakeKeys(1);
+            MakeKeys(1);
             new ShortcutsInstaller().Install(new Hashtable());
-            key2005.DeleteValue("ToolNumKeys");
+            Key2005().DeleteValue("ToolNumKeys");
 
             ShortcutsInstaller installer = new ShortcutsInstaller();
             Hashtable state = new Hashtable();
             Assert.ThrowsAny<Exception>(() => installer.Install(state));
             installer.Rollback(state);
 
-            Assert.Equal(new[] { "ToolCmd0", "ToolDir0", "ToolOpt0", "ToolTitle0" }, Names(key2005));
+            Assert.Equal(new[] { "ToolCmd0", "ToolDir0", "ToolOpt0", "ToolTitle0" }, Names(Key2005()));
             Assert.Equal(new[] { "Tool 0" }, Names(Registry.CurrentUser.OpenSubKey(skey2k)));
         }
 
         [Fact]
         public void UninstallRemovesOnlyTheToolsTitleEntries()
         {
-            RegistryKey key2005 = MakeKeys(2);
+            MakeKeys(2);
             new ShortcutsInstaller().Install(new Hashtable());
-            key2005.SetValue("Other", title);
+            new ShortcutsInstaller().Install(new Hashtable());
+            Key2005().SetValue("ToolTitle3", "Tool 3");
+            Key2005().SetValue("Other", title);
 
             new ShortcutsInstaller().Uninstall(null);
 
-            Assert.Equal(new[] { "Other", "ToolCmd0", "ToolCmd1", "ToolDir0", "ToolDir1", "ToolNumKeys", "ToolOpt0", "ToolOpt1", "ToolTitle0", "ToolTitle1" },
-                Names(key2005));
-            Assert.Equal(2, key2005.GetValue("ToolNumKeys"));
+            Assert.Equal(new[] { "Other", "ToolCmd0", "ToolCmd1", "ToolCmd2", "ToolDir0", "ToolDir1", "ToolDir2", "ToolNumKeys", "ToolOpt0", "ToolOpt1", "ToolOpt2", "ToolTitle0", "ToolTitle1", "ToolTitle2" },
+                Names(Key2005()));
+            Assert.Equal(3, Key2005().GetValue("ToolNumKeys"));
+            Assert.Equal("Tool 3", Key2005().GetValue("ToolTitle2"));
             Assert.Equal(new[] { "Tool 0", "Tool 1" }, Names(Registry.CurrentUser.OpenSubKey(skey2k)));
         }
 
@@ -79,7 +82,12 @@ namespace ShortcutsDemoApp.Tests
             return names;
         }
 
-        private static RegistryKey MakeKeys(int count)
+        private static RegistryKey Key2005()
+        {
+            return Registry.CurrentUser.OpenSubKey(skey2005, true);
+        }
+
+        private static void MakeKeys(int count)
         {
             RegistryKey key2005 = Registry.CurrentUser.CreateSubKey(skey2005);
             RegistryKey key2k = Registry.CurrentUser.CreateSubKey(skey2k);
@@ -92,7 +100,6 @@ namespace ShortcutsDemoApp.Tests
                 key2k.SetValue("Tool " + i, "tool.exe");
             }
             key2005.SetValue("ToolNumKeys", count);
-            return key2005;
         }
 
         private const string root = @"Software\Microsoft\Microsoft SQL Server";
