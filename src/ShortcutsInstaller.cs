@@ -97,9 +97,8 @@ namespace ShortcutsDemoApp
                 rkey.SetValue(string.Format("ToolDir{0}", toolnum), installDir);
                 rkey.SetValue(string.Format("ToolTitle{0}", toolnum), _title);
                 rkey.SetValue(string.Format("ToolOpt{0}", toolnum), 16);
-                // The first argument is not a placeholder, so this stores toolnum + 1 under
-                // "ToolNumKeys" itself, making the new entry the last of the list.
-                rkey.SetValue(string.Format("ToolNumKeys", toolnum), toolnum + 1);
+                // Raising the count makes the new entry the last of the list.
+                rkey.SetValue("ToolNumKeys", toolnum + 1);
             }
         }
 
