@@ -198,7 +198,7 @@ namespace ShortcutsDemoApp
             }
         }
         #endregion private helper methods
-        #region private memebers and constants
+        #region private members and constants
         private const string skey2k = @"Software\Microsoft\Microsoft SQL Server\80\Tools\SQLEW\External Tools";
         private const string skey2005 = @"Software\Microsoft\Microsoft SQL Server\90\Tools\Shell\External Tools";
         private const string _title = @"Easy SQL Tools";
