@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.IO;
 using Microsoft.Win32;
-using ShortcutsDemoApp;
 using Xunit;
 namespace ShortcutsDemoApp.Tests
 {
